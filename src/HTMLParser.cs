@@ -244,4 +244,135 @@ namespace WebUtil
 			}
 		}
 }
+
+	/// <summary>
+	/// HTML解析クラス
+	/// </summary>
+	public class ParseHTML
+	{
+		private string m_source = "";
+		private int m_idx;
+		private AttributeList m_tag = new AttributeList();
+
+		/// <summary>
+		/// 解析するHTMLプロパティ(設定すると先頭から読み直す)
+		/// </summary>
+		public string Source
+		{
+			set
+			{
+				m_source = value;
+				m_idx = 0;
+			}
+			get
+			{
+				return m_source;
+			}
+		}
+
+		/// <summary>
+		/// 最後まで読んだかどうか
+		/// </summary>
+		/// <returns>最後ならTrue</returns>
+		public bool Eof()
+		{
+			return m_idx >= m_source.Length;
+		}
+
+		/// <summary>
+		/// 最後に読んだタグ取得
+		/// </summary>
+		/// <returns>タグ名と属性の一覧</returns>
+		public AttributeList GetTag()
+		{
+			return m_tag;
+		}
+
+		/// <summary>
+		/// 次を読む。タグなら全体を読んで0を返し、それ以外は読んだ文字を返す
+		/// </summary>
+		/// <returns>読んだ文字、タグなら0</returns>
+		public char Parse()
+		{
+			char ch = m_source[m_idx++];
+			if(ch != '<' || Eof()) return ch;
+
+			if(string.CompareOrdinal(m_source, m_idx, "!--", 0, 3) == 0)
+			{
+				// コメントは読み飛ばす
+				int end = m_source.IndexOf("-->", m_idx + 3);
+				m_idx = (end == -1) ? m_source.Length : end + 3;
+				return ch;
+			}
+			char next = m_source[m_idx];
+			if(!char.IsLetter(next) && next != '/' && next != '!') return ch;
+
+			m_tag = new AttributeList();
+			m_tag.Name = ReadWord();
+			while(!Eof())
+			{
+				SkipWhiteSpace();
+				if(Eof()) break;
+				if(m_source[m_idx] == '>')
+				{
+					m_idx++;
+					break;
+				}
+				string name = (m_source[m_idx] == '/') ? "" : ReadWord();
+				if(name == "")
+				{
+					m_idx++;
+					continue;
+				}
+				string value = "";
+				char delim = '\0';
+				SkipWhiteSpace();
+				if(!Eof() && m_source[m_idx] == '=')
+				{
+					m_idx++;
+					SkipWhiteSpace();
+					if(!Eof() && (m_source[m_idx] == '"' || m_source[m_idx] == '\''))
+					{
+						delim = m_source[m_idx++];
+						int end = m_source.IndexOf(delim, m_idx);
+						if(end == -1) end = m_source.Length;
+						value = m_source.Substring(m_idx, end - m_idx);
+						m_idx = Math.Min(end + 1, m_source.Length);
+					}
+					else
+					{
+						int start = m_idx;
+						while(!Eof() && m_source[m_idx] != '>' && !char.IsWhiteSpace(m_source[m_idx])) m_idx++;
+						value = m_source.Substring(start, m_idx - start);
+					}
+				}
+				m_tag.Add(new Attribute(name, value, delim));
+			}
+			return (char)0;
+		}
+
+		/// <summary>
+		/// 空白を読み飛ばす
+		/// </summary>
+		private void SkipWhiteSpace()
+		{
+			while(!Eof() && char.IsWhiteSpace(m_source[m_idx])) m_idx++;
+		}
+
+		/// <summary>
+		/// 名前を読む(空白、=、>、/の前まで。先頭の/は名前に含める)
+		/// </summary>
+		/// <returns>名前</returns>
+		private string ReadWord()
+		{
+			int start = m_idx;
+			while(!Eof())
+			{
+				char ch = m_source[m_idx];
+				if(char.IsWhiteSpace(ch) || ch == '=' || ch == '>' || (ch == '/' && m_idx > start)) break;
+				m_idx++;
+			}
+			return m_source.Substring(start, m_idx - start);
+		}
+	}
 }

@@ -63,6 +63,19 @@ namespace WebUtil
     }
 
     /// <summary>
+    /// 中止されたか(trueなら探索をやめる)
+    /// </summary>
+    public delegate bool ProgressCanceled();
+
+    /// <summary>
+    /// 調べたリンクの進捗を知らせる
+    /// </summary>
+    /// <param name="url">調べたURL</param>
+    /// <param name="referredUrl">参照元のURL</param>
+    /// <param name="status">状態</param>
+    public delegate void UpdateProgressStatus(string url, string referredUrl, string status);
+
+    /// <summary>
     /// WebToolクラス
     /// </summary>
     public class WebTool
@@ -79,6 +92,7 @@ namespace WebUtil
                 System.Diagnostics.Debug.Listeners["Default"];
             //ログファイルを指定
             listener.LogFileName = @"c:\debug.txt";
+            System.Diagnostics.Debug.WriteLine(text);
         }
 
         /// <summary>
@@ -549,7 +563,7 @@ namespace WebUtil
             }
             else if (relativeUrl.StartsWith("../"))
             {
-                return combineUrl(extractUrlPath(baseUrl), relativeUrl.Substring(3));
+                return combineUrl(extractUrlPath(baseUrl.TrimEnd('/')), relativeUrl.Substring(3));
             }
             else
             {
