@@ -374,6 +374,11 @@ namespace WebUtil
                 res.Close();
 
             }
+            catch (WebException e)
+            {
+                //エラーの応答も閉じる
+                if (e.Response != null) e.Response.Close();
+            }
             catch
             {
             }
@@ -408,9 +413,10 @@ namespace WebUtil
                 webResponse.Close();
 
             }
-            catch (WebException)
+            catch (WebException e)
             {
-
+                //エラーの応答も閉じる
+                if (e.Response != null) e.Response.Close();
             }
             catch (Exception)
             {
@@ -596,8 +602,8 @@ namespace WebUtil
             string lowerBaseUrl = baseUrl.ToLower();
             if (extractUrlExt(baseUrl) != "")
             {
-                //拡張子付きのファイルの場合、フォルダを抽出する
-                lowerBaseUrl = extractUrlPath(lowerBaseUrl);
+                //拡張子付きのファイルの場合、フォルダを抽出し、比較のためにスラッシュを付けておく
+                lowerBaseUrl = extractUrlPath(lowerBaseUrl) + "/";
             }
             else if (extractUrlExt(baseUrl) == "" && !baseUrl.EndsWith("/"))
             {
@@ -768,9 +774,9 @@ namespace WebUtil
                 children.Clear();
                 webError = new webError();
                 string sURL,sStatus;
-                // Passing links.Contains(url) as isAlreadDownloaded means a re-visit only checks
-                // the status and does not parse links again.
-                foreach (string link in downloadAndGetLinks(url, baseUrl, depth, searchWithInBaseURL, searchOtherSubDomains, downloadedLinks.links.Contains(url), userAgentIndex, ref webError, canceled, update, preferredEncoding))
+                // A re-visit reaching this point has more depth left, so its links are parsed
+                // again (isAlreadDownloaded is false).
+                foreach (string link in downloadAndGetLinks(url, baseUrl, depth, searchWithInBaseURL, searchOtherSubDomains, false, userAgentIndex, ref webError, canceled, update, preferredEncoding))
                 {
                     sURL = link;
                     if (canceled()) return;
@@ -836,7 +842,8 @@ namespace WebUtil
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.UserAgent = getUserAgent(userAgentIndex);
                 webRequest.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
-                webRequest.Credentials = CredentialCache.DefaultCredentials;
+                //ログオン中のユーザーの資格情報は、探索するサイトのドメインにだけ渡す
+                if (isSameUrlDomain(url, baseUrl)) webRequest.Credentials = CredentialCache.DefaultCredentials;
 
                 HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
                 contentType = webResponse.ContentType.ToLower();
@@ -947,14 +954,18 @@ namespace WebUtil
                     // status code and its description replace the generic message.
                     webError.httpStatus = ((HttpWebResponse)e.Response).StatusCode;
                     webError.errorMessage = ((HttpWebResponse)e.Response).StatusDescription;
+                    e.Response.Close();
                 }
                 // After a network or HTTP error, no temp file has been filled, so the method
                 // returns at once with no links.
                 return (string[])childHtmlList.ToArray(typeof(string));
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                //ダウンロードや保存に失敗したら、エラーとして残し、保存途中のファイルは調べない
+                webError.webStatus = WebExceptionStatus.UnknownError;
+                webError.errorMessage = e.Message;
+                contentType = "";
             }
 
             if (canceled())
@@ -985,7 +996,7 @@ namespace WebUtil
 
                             if (contentType.StartsWith("text/html"))
                             {
-                                using (StreamReader sr = new StreamReader(outputTemp, encodingAutoDetect(outputTemp, preferredEncoding)))
+                                using (StreamReader sr = new StreamReader(outputTemp, encodingAutoDetect(outputTemp, preferredEncoding) ?? preferredEncoding))
                                 {
                                     outputText = sr.ReadToEnd();
                                 }

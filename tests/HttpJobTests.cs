@@ -61,6 +61,11 @@ namespace WebUtil.Tests
             Assert.Equal(expected.Count, links.links.Count);
             Assert.Contains("2 " + index + " ", trace.ToString());
             Assert.Contains("1 mailto:a@b.c ", trace.ToString());
+
+            // page1.html is first reached at depth 0 through sub/, then again at depth 1: its links are followed then
+            links = new downloadedLinks();
+            WebTool.investigateLinks(site.Root + "revisit.html", "", site.Root, 2, true, false, false, 0, ref links, () => false, (u, r, s) => { }, Encoding.UTF8);
+            Assert.Contains(index, links.links);
         }
 
         [Fact]
@@ -82,6 +87,7 @@ namespace WebUtil.Tests
 
             Assert.Equal(new[] { "a.html", "bg.gif", "c.class", "f.cgi", "q.html", "s.png", "d.avi", "ld.html", "l.png" }, links);
             Assert.Equal("OK", WebTool.getStatusText(error));
+            Assert.Equal(new[] { "a.html" }, GetLinks(site.Root + "ctrl.html", site.Root, ref error));
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace WebUtil.Tests
                 + "<a href=\"mailto:a@b.c\">@</a><img src=\"logo.png\"><a href=\"redirect.html\">r</a><a href=\"" + Refused + "\">x</a>";
             pages["/page1.html"] = "<a href=\"index.html\">top</a>";
             pages["/sub/"] = "<a href=\"../page1.html#top\">up</a>";
+            pages["/revisit.html"] = "<a href=\"./sub/\">s</a><a href=\"page1.html\">1</a>";
+            pages["/ctrl.html"] = "\u0001<a href=\"a.html\">";
             pages["/links.html"] = "<a href=\"a.html\"><a href=\"#top\"><a href=\"javascript:go('x')\"><!-- <a href=\"c.html\"> -->"
                 + "<body background=bg.gif><applet code='c.class'><form action=\"f.cgi\"><q cite=\"q.html\">"
                 + "<img src=\"s.png\" dynsrc=\"d.avi\" longdesc=\"ld.html\" lowsrc=\"l.png\">";
