@@ -348,7 +348,7 @@ namespace WebUtil
 				}
 				m_tag.Add(new Attribute(name, value, delim));
 			}
-			return (char)0;
+			return '\0';
 		}
 
 		/// <summary>
